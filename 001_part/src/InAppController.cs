@@ -307,7 +307,7 @@ public class InAppController : Singleton<InAppController>, IStoreListener
         if (!IsInitialized)
             return false;
 
-        if (BuildConfigurator.Instance.CurrentBuildType == BuildConfigurator.BuildType.Basic
+        if (BuildConfigurator.Instance.CurrentBuildType == BuildConfigurator.BuildType.GooglePlay
             || BuildConfigurator.Instance.CurrentBuildType == BuildConfigurator.BuildType.Amazon
             || BuildConfigurator.Instance.CurrentBuildType == BuildConfigurator.BuildType.AmazonUnderground
             || BuildConfigurator.Instance.CurrentBuildType == BuildConfigurator.BuildType.Tizen)

@@ -46,11 +46,11 @@ public class MainMenu : Singleton<MainMenu>, IView
 	{
 		// Near-instant move parks the highlight one parent-width to the left before it is shown,
 		// so each sweep starts off-screen.
-		LeanTween.moveLocalX(titleHighlight.gameObject, -titleHighlight.rectTransform.parent.rect.width, 0.001f)
+		LeanTween.moveLocalX(titleHighlight.gameObject, -((RectTransform)titleHighlight.rectTransform.parent).rect.width, 0.001f)
 			.setOnComplete(() =>
 			{
 				titleHighlight.enabled = true;
-				LeanTween.moveLocalX(titleHighlight.gameObject, titleHighlight.rectTransform.parent.rect.width, 0.7f)
+				LeanTween.moveLocalX(titleHighlight.gameObject, ((RectTransform)titleHighlight.rectTransform.parent).rect.width, 0.7f)
 					.setOnComplete(() =>
 					{
 						titleHighlight.enabled = false;

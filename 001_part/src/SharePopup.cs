@@ -50,8 +50,8 @@ public class SharePopUp : Singleton<SharePopUp>, IPopup
                 Singleton<PopUp>.inst.PopupInfo(result ? Localization.GetText("common_shared_nonReward") : Localization.GetText("util_requestError"), () =>
                 {
                     // Reads shareType from the singleton when the message is dismissed. Only
-                    // LEVEL_SHARE reports the ShareLevel treasure event.
-                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LEVEL_SHARE)
+                    // LevelCompleted reports the ShareLevel treasure event.
+                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LevelCompleted)
                         Singleton<TreasuryController>.inst.ReportEvent(TreasuryController.TreasureEventType.ShareLevel);
                     Singleton<AnalyticsController>.inst.RegisterShare(ShareHelper.NetworkType.FB, shareType, level);
                 });
@@ -69,7 +69,7 @@ public class SharePopUp : Singleton<SharePopUp>, IPopup
             {
                 Singleton<PopUp>.inst.PopupInfo(result ? Localization.GetText("common_shared_nonReward") : Localization.GetText("util_requestError"), () =>
                 {
-                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LEVEL_SHARE)
+                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LevelCompleted)
                         Singleton<TreasuryController>.inst.ReportEvent(TreasuryController.TreasureEventType.ShareLevel);
                     Singleton<AnalyticsController>.inst.RegisterShare(ShareHelper.NetworkType.Twitter, shareType, level);
                 });
@@ -87,7 +87,7 @@ public class SharePopUp : Singleton<SharePopUp>, IPopup
             {
                 Singleton<PopUp>.inst.PopupInfo(result ? Localization.GetText("common_shared_nonReward") : Localization.GetText("util_requestError"), () =>
                 {
-                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LEVEL_SHARE)
+                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LevelCompleted)
                         Singleton<TreasuryController>.inst.ReportEvent(TreasuryController.TreasureEventType.ShareLevel);
                     Singleton<AnalyticsController>.inst.RegisterShare(ShareHelper.NetworkType.VK, shareType, level);
                 });
@@ -105,7 +105,7 @@ public class SharePopUp : Singleton<SharePopUp>, IPopup
             {
                 Singleton<PopUp>.inst.PopupInfo(result ? Localization.GetText("common_shared_nonReward") : Localization.GetText("util_requestError"), () =>
                 {
-                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LEVEL_SHARE)
+                    if (Singleton<SharePopUp>.inst.shareType == ShareHelper.ShareType.LevelCompleted)
                         Singleton<TreasuryController>.inst.ReportEvent(TreasuryController.TreasureEventType.ShareLevel);
                     Singleton<AnalyticsController>.inst.RegisterShare(ShareHelper.NetworkType.Instagramm, shareType, level);
                 });

@@ -1,0 +1,8 @@
+/// <summary>
+/// An ad network that shows a banner.
+/// </summary>
+public interface IBannerAdsPovider {
+	void ShowBannerAd();
+	void HideBannerAd();
+	void StopBannerAd();
+}
