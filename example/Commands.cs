@@ -165,7 +165,30 @@ namespace Example
             var target = e.GetPersistentTarget(i);
             string key = KeyOf(target), argument = e.GetPersistentArgument(i)?.ToString();
             if (target is BoardHex) return null;
-            return target.GetType().Name + (key == null ? "" : "[" + key + "]") + "." + e.GetPersistentMethodName(i) + (argument == null ? "" : " " + argument);
+            string state = State(target, argument);
+            return target.GetType().Name + (key == null ? "" : "[" + key + "]") + "." + e.GetPersistentMethodName(i) + (argument == null ? "" : " " + argument)
+                + (state == null ? "" : " (" + state + ")");
+        }
+
+        /// <summary>What the button's art shows: a locked or finished level, a locked pack or treasure.</summary>
+        private static string State(Object target, string argument)
+        {
+            switch (target)
+            {
+                case LevelView level:
+                    var sprite = level.background.sprite;
+                    string kind = level.GetLevelItemInfo().boss ? "boss " : "";
+                    if (level.levelClosedImage.enabled || level.levelBossClosedImage.enabled) return kind + "locked";
+                    if (sprite == level.levelCompleatedSprite || sprite == level.advancedLevelCompletedSprite || sprite == level.bossLevelCompletedSprite) return kind + "done";
+                    return kind + "open";
+                case PackView pack:
+                    return pack.background.sprite == pack.packLocked ? "locked" : null;
+                case TreasuryView treasury:
+                    var tint = treasury.imagesContainer.transform.Cast<Transform>().FirstOrDefault(t => t.name == argument)?.GetChild(0);
+                    return tint != null && tint.gameObject.activeSelf ? "locked" : null;
+                default:
+                    return null;
+            }
         }
 
         /// <summary>Each cell: its hex's kind, turn, the colours it shows on each side, and whether it is solved.</summary>

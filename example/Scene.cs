@@ -167,6 +167,7 @@ namespace Example
 
             game.educationPanel = Add<EducationPanel>(Obj("EducationPanel", view.transform, false));
             Fill(game);
+            game.hintText.enabled = false;
             Wire(game.hintBtn, game, "OnHintPress");
             Btn(game, "pauseBtn", "GamePause", true);
         }

@@ -1,5 +1,3 @@
-using System.Linq;
-using Example;
 using UnityEngine;
 using Xunit;
 
@@ -13,10 +11,8 @@ namespace Tests
         [Fact]
         public void GameStartsOnTheMainMenuWithoutErrors()
         {
-            Commands.Start();
-
+            Assert.StartsWith("view: MainMenu", Play.Start());
             Assert.IsType<MainMenu>(Singleton<ViewManager>.inst.CurrentView);
-            Assert.StartsWith("view: MainMenu", Commands.Screen());
             Assert.Empty(Host.Exceptions);
             Assert.DoesNotContain(Host.Log, l => l.StartsWith("Error"));
         }

@@ -46,6 +46,7 @@ namespace UnityEngine
             Quitted = false;
             Time.Reset();
             Input.Reset();
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             PlayerPrefs.Reload();
             OnReset?.Invoke();
         }

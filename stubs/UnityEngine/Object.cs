@@ -273,7 +273,7 @@ namespace UnityEngine
                 bool engine = t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly) continue;
                     if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (Copy(f.GetValue(source), f.FieldType, map, engine, out var value)) f.SetValue(target, value);
                 }
@@ -308,7 +308,7 @@ namespace UnityEngine
                 result = copy;
                 return true;
             }
-            return engine && type.IsSerializable;
+            return engine && (type.Attributes & TypeAttributes.Serializable) != 0;
         }
     }
 }
