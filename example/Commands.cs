@@ -101,6 +101,8 @@ namespace Example
         {
             switch (target)
             {
+                case ToggleButton toggle:
+                    return toggle.foreground.rectTransform.anchoredPosition.x > -50 ? "on" : "off";
                 case PackView pack: return pack.packId;
                 case LevelView level: return level.GetLevelItemInfo().title;
                 case BoardHex hex: return hex.transform.parent.GetComponent<BoardCell>()?.cellIndex.ToString();
@@ -181,6 +183,8 @@ namespace Example
                     if (level.levelClosedImage.enabled || level.levelBossClosedImage.enabled) return kind + "locked";
                     if (sprite == level.levelCompleatedSprite || sprite == level.advancedLevelCompletedSprite || sprite == level.bossLevelCompletedSprite) return kind + "done";
                     return kind + "open";
+                case ToggleButton toggle:
+                    return toggle.foreground.rectTransform.anchoredPosition.x > -50 ? "on" : "off";
                 case PackView pack:
                     return pack.background.sprite == pack.packLocked ? "locked" : null;
                 case TreasuryView treasury:
