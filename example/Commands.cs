@@ -18,10 +18,14 @@ namespace Example
         /// <summary>Game time each command lets pass, so that turns and slides have ended.</summary>
         public const float Settle = 0.5f;
 
-        /// <summary>Loads the scene and starts the game as the player does: first frame, then focus.</summary>
-        public static void Start()
+        /// <summary>
+        /// Loads the scene and starts the game as the player does: first frame, then focus. A test may
+        /// change the scene's values in between, as the editor would before a build.
+        /// </summary>
+        public static void Start(Action beforeStart = null)
         {
             Scene.Load();
+            beforeStart?.Invoke();
             Host.Frame();
             Host.Focus();
             Host.Run(Settle);
@@ -101,8 +105,6 @@ namespace Example
         {
             switch (target)
             {
-                case ToggleButton toggle:
-                    return toggle.foreground.rectTransform.anchoredPosition.x > -50 ? "on" : "off";
                 case PackView pack: return pack.packId;
                 case LevelView level: return level.GetLevelItemInfo().title;
                 case BoardHex hex: return hex.transform.parent.GetComponent<BoardCell>()?.cellIndex.ToString();

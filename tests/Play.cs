@@ -7,9 +7,9 @@ namespace Tests
     internal static class Play
     {
         /// <summary>A new start on the main menu (preferences from GAME_PREFS, else none).</summary>
-        public static string Start()
+        public static string Start(System.Action beforeStart = null)
         {
-            Commands.Start();
+            Commands.Start(beforeStart);
             return Commands.Screen();
         }
 
