@@ -3,6 +3,7 @@
 // blank placeholder art), the prefabs the code instantiates, and each button wired to its handler.
 // Views and popups start inactive, as in the scene.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -14,11 +15,13 @@ namespace Example
     public static class Scene
     {
         private static Font font;
+        private static Dictionary<FieldInfo, object> statics;
 
         /// <summary>Throws any earlier scene away, builds the scene and awakes it.</summary>
         public static void Load()
         {
             Host.Reset();
+            ResetStatics();
             Host.BeginScene();
             font = new Font("Default");
             BuildControllers();
@@ -27,6 +30,16 @@ namespace Example
             BuildViews(canvas.transform);
             BuildPopups(canvas.transform);
             Host.EndScene();
+        }
+
+        /// <summary>Each start is a new app run: the game's static fields get their first values back.</summary>
+        private static void ResetStatics()
+        {
+            var fields = typeof(GameView).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly);
+            if (statics == null) statics = fields.ToDictionary(f => f, f => f.GetValue(null));
+            else foreach (var s in statics) s.Key.SetValue(null, s.Value);
         }
 
         private static void BuildControllers()
