@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -137,9 +136,9 @@ namespace Tests
             Assert.DoesNotContain(Host.Log, l => l.StartsWith("Analytics"));
         }
 
+        /// <summary>The build's settings, set before BuildConfigurator.Instance is first asked for.</summary>
         private static void NewBuild(BuildConfigurator.BuildType type, bool overridePlatform)
         {
-            typeof(BuildConfigurator).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Singleton<BuildTypeSettings>.inst.BuildType = type;
             Singleton<BuildTypeSettings>.inst.OverridePlatfrom = overridePlatform;
         }
@@ -153,33 +152,19 @@ namespace Tests
         [InlineData(BuildConfigurator.BuildType.AmazonUnderground, false, typeof(AmazonUndergroundConfig))]
         public void BuildConfiguratorFollowsTheBuildSettings(BuildConfigurator.BuildType type, bool overridePlatform, Type expected)
         {
-            try
-            {
-                Play.Start(() => NewBuild(type, overridePlatform));
-                Assert.IsType(expected, BuildConfigurator.Instance);
-            }
-            finally
-            {
-                NewBuild(BuildConfigurator.BuildType.GooglePlay, false);
-            }
+            Play.Start(() => NewBuild(type, overridePlatform));
+            Assert.IsType(expected, BuildConfigurator.Instance);
         }
 
         [Fact]
         public void TizenBuildHidesSyncNotificationsAndSharing()
         {
-            try
-            {
-                Play.Start(() => NewBuild(BuildConfigurator.BuildType.Tizen, true));
-                string settings = Play.Do(Settings);
-                Assert.DoesNotContain("SyncButton", settings);
-                Assert.DoesNotContain("NotificationsButton", settings);
-                Assert.Contains("SoundButton", settings);
-                Assert.DoesNotContain("TreasuryView.Share", Play.Do("back", "MainMenu.ShowTreasury"));
-            }
-            finally
-            {
-                NewBuild(BuildConfigurator.BuildType.GooglePlay, false);
-            }
+            Play.Start(() => NewBuild(BuildConfigurator.BuildType.Tizen, true));
+            string settings = Play.Do(Settings);
+            Assert.DoesNotContain("SyncButton", settings);
+            Assert.DoesNotContain("NotificationsButton", settings);
+            Assert.Contains("SoundButton", settings);
+            Assert.DoesNotContain("TreasuryView.Share", Play.Do("back", "MainMenu.ShowTreasury"));
         }
     }
 }
