@@ -19,6 +19,8 @@ namespace Example
         public static void Load()
         {
             Host.Reset();
+            // A new start is a new process: the store connection InAppController keeps in statics is gone.
+            foreach (var f in typeof(InAppController).GetFields(BindingFlags.NonPublic | BindingFlags.Static)) f.SetValue(null, null);
             Host.BeginScene();
             font = new Font("Default");
             BuildControllers();
@@ -117,6 +119,8 @@ namespace Example
             Wire(shop.Pack4Button, shop, "BuyPack4");
             Wire(shop.InfHintsButon, shop, "BuyInfHints");
             Wire(shop.videoHintBtn, shop, "GetVideoHint");
+            shop.videoHintText.transform.SetParent(shop.videoHintBtn.transform);
+            shop.videoHintTimer.transform.SetParent(shop.videoHintBtn.transform);
             Wire(shop.offerImage.gameObject.AddComponent<Button>(), shop, "OpenOffer");
             Wire(shop.resetPaymentsText.gameObject.AddComponent<Button>(), shop, "RestorePurchases");
             Btn(shop, "closeBtn", "Close");
