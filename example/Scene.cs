@@ -130,6 +130,8 @@ namespace Example
             Wire(shop.Pack4Button, shop, "BuyPack4");
             Wire(shop.InfHintsButon, shop, "BuyInfHints");
             Wire(shop.videoHintBtn, shop, "GetVideoHint");
+            shop.videoHintText.transform.SetParent(shop.videoHintBtn.transform);
+            shop.videoHintTimer.transform.SetParent(shop.videoHintBtn.transform);
             Wire(shop.offerImage.gameObject.AddComponent<Button>(), shop, "OpenOffer");
             Wire(shop.resetPaymentsText.gameObject.AddComponent<Button>(), shop, "RestorePurchases");
             Btn(shop, "closeBtn", "Close");
