@@ -1,6 +1,6 @@
 // Stand-in of the JsonFx JSON library (JsonReader, JsonWriter), handed on to Newtonsoft.Json:
-// enums and enum dictionary keys are written by name and read by name or number, and properties
-// without a setter are not written.
+// enums and enum dictionary keys are written by name and read by name or number, properties
+// without a setter are not written, and a value read replaces a field's initial list or object.
 using System;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -27,6 +27,7 @@ namespace JsonFx.Json
         {
             ContractResolver = new WritableMembersResolver(),
             Converters = { new StringEnumConverter() },
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
         };
 
         /// <summary>A read-only property (a getter without a setter) is left out of the text.</summary>
