@@ -184,8 +184,6 @@ namespace Tests
             Assert.Empty(server.Progress(user)["completedLevels"]);
 
             Device(first);
-            Assert.True(PlayerProgressManager.inst.IsLevelCompleted("1-1"));
-            SyncOn();
             Assert.False(PlayerProgressManager.inst.IsLevelCompleted("1-1"));
         }
 

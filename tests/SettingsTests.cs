@@ -39,6 +39,7 @@ namespace Tests
                 Assert.False(Singleton<AudioController>.inst.musicSource.isPlaying);
                 Assert.Contains("SoundButton.OnMouseClick (off)", screen);
                 Assert.Contains("NotificationsButton.OnMouseClick (off)", screen);
+                Assert.Contains("SyncButton.OnMouseClick (on)", Play.Do("wait 2"));
                 sounds = Sounds();
                 Assert.Contains("SoundButton.OnMouseClick (on)", Play.Do("SoundButton.OnMouseClick"));
                 Play.Do("SettingsMenuView.ShowAuthors");

@@ -1,6 +1,7 @@
 // Stand-in of the Facebook SDK's AccessToken and the social plug-in's SPFacebook: init and login
 // succeed (as the user GAME_FB_USER names, granting the permissions asked for), posting succeeds
-// when logged in and is kept in memory. Results come through the events on the next frame.
+// when logged in and is kept in memory. Results come through the events on the next frame. As
+// the SDK does, the session is kept on the device (in PlayerPrefs here) and restored by Init.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +42,7 @@ public class SPFacebook
 {
     /// <summary>User id of the login when GAME_FB_USER is not set.</summary>
     public const string DefaultUserId = "100000000000001";
+    private const string SessionKey = "facebook_session";
 
     private static SPFacebook instance;
     private readonly List<(string caption, Texture2D image)> posts = new List<(string, Texture2D)>();
@@ -74,6 +76,8 @@ public class SPFacebook
     {
         Host.Schedule(0, () =>
         {
+            string[] session = PlayerPrefs.GetString(SessionKey).Split('|');
+            if (session.Length == 2) AccessToken.CurrentAccessToken = new AccessToken(session[0], session[1].Split(','));
             IsInited = true;
             OnInitCompleteAction?.Invoke();
         });
@@ -92,6 +96,7 @@ public class SPFacebook
                     granted.AddRange(AccessToken.CurrentAccessToken.Permissions);
                 granted.AddRange(permissions ?? new string[0]);
                 AccessToken.CurrentAccessToken = new AccessToken(user, granted.Distinct());
+                PlayerPrefs.SetString(SessionKey, user + "|" + string.Join(",", AccessToken.CurrentAccessToken.Permissions));
                 Debug.Log("Facebook: logged in as " + user + " with " + string.Join(",", AccessToken.CurrentAccessToken.Permissions));
             }
             OnAuthCompleteAction?.Invoke(new FB_LoginResult(IsInited));
