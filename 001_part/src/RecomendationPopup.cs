@@ -36,9 +36,9 @@ public class RecomendationPopup : Singleton<RecomendationPopup>, IPopup
     {
         var loc = Common.GetDeviceLocale();
 
-        // Uses the entry for the device locale and falls back to the "en" entry when that entry
-        // has no text.
-        var description = serverConfigDO.rDesc.Find(x => x.loc == loc).text;
+        // Uses the entry for the device locale and falls back to the "en" entry when there is no
+        // such entry or it has no text.
+        var description = serverConfigDO.rDesc.Find(x => x.loc == loc)?.text;
         bannerText.font = Singleton<ApplicationController>.inst.ActualFont;
         if (description != null)
         {

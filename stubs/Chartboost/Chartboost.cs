@@ -1,6 +1,6 @@
 // Stand-in of the Chartboost SDK (ChartboostSDK): caching an ad makes it available on the next
 // frame; showing it uses it up and raises the display, completion and close events as the SDK
-// does, a frame later.
+// does, a frame later. Tests may set NoAdReady so that nothing gets cached (the fallback).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,6 +24,15 @@ namespace ChartboostSDK
     {
         private static readonly HashSet<CBLocation> videos = new HashSet<CBLocation>(), interstitials = new HashSet<CBLocation>();
 
+        private static bool noAdReady;
+
+        /// <summary>Test-only: no ad is ready (cached ones are dropped), so the game falls back to another network.</summary>
+        public static bool NoAdReady
+        {
+            get { return noAdReady; }
+            set { noAdReady = value; if (value) { videos.Clear(); interstitials.Clear(); } }
+        }
+
         public static event Action<CBLocation> willDisplayVideo, didCloseRewardedVideo, didCloseInterstitial, didClickInterstitial;
         public static event Action<CBLocation, int> didCompleteRewardedVideo;
         public static event Action<CBLocation, CBImpressionError> didFailToLoadRewardedVideo;
@@ -33,6 +42,7 @@ namespace ChartboostSDK
             Host.OnReset += () =>
             {
                 videos.Clear();
+                noAdReady = false;
                 interstitials.Clear();
                 willDisplayVideo = didCloseRewardedVideo = didCloseInterstitial = didClickInterstitial = null;
                 didCompleteRewardedVideo = null;
@@ -40,7 +50,7 @@ namespace ChartboostSDK
             };
         }
 
-        public static void cacheRewardedVideo(CBLocation location) { Host.Schedule(0, () => videos.Add(location)); }
+        public static void cacheRewardedVideo(CBLocation location) { if (!NoAdReady) Host.Schedule(0, () => videos.Add(location)); }
 
         public static bool hasRewardedVideo(CBLocation location) { return videos.Contains(location); }
 
@@ -60,7 +70,7 @@ namespace ChartboostSDK
             });
         }
 
-        public static void cacheInterstitial(CBLocation location) { Host.Schedule(0, () => interstitials.Add(location)); }
+        public static void cacheInterstitial(CBLocation location) { if (!NoAdReady) Host.Schedule(0, () => interstitials.Add(location)); }
 
         public static bool hasInterstitial(CBLocation location) { return interstitials.Contains(location); }
 
