@@ -725,6 +725,7 @@ public class BoardHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
         GetComponent<CanvasGroup>().blocksRaycasts = true;
         SetTransparent(false);
         GameBoard.inst.isDragging = false;
+        draggingHex = null;
     }
 
     public void OnPointerEnter(PointerEventData eventData)

@@ -37,7 +37,7 @@ namespace UnityEngine
         /// <summary>Throws the scene away; preferences are read again from GAME_PREFS.</summary>
         public static void Reset()
         {
-            foreach (var go in objects.ToArray()) go.destroyed = true;
+            foreach (var go in objects.ToArray()) { go.destroyed = true; go.components.ForEach(c => c.destroyed = true); }
             objects.Clear();
             coroutines.Clear();
             scheduled.Clear();
