@@ -25,13 +25,9 @@ namespace Tests
         /// <summary>Starts with these preferences and this saved server config (the one used offline).</summary>
         static string Start(object config, params (string key, int value)[] ints)
         {
-            string file = Path.GetTempFileName(), old = Environment.GetEnvironmentVariable("GAME_PREFS");
             var strings = new Dictionary<string, string>();
             if (config != null) strings["server_config"] = JsonConvert.SerializeObject(config);
-            File.WriteAllText(file, JsonConvert.SerializeObject(new { ints = ints.ToDictionary(i => i.key, i => i.value), strings }));
-            Environment.SetEnvironmentVariable("GAME_PREFS", file);
-            try { return Play.Start(); }
-            finally { Environment.SetEnvironmentVariable("GAME_PREFS", old); File.Delete(file); }
+            return Play.StartWith(JsonConvert.SerializeObject(new { ints = ints.ToDictionary(i => i.key, i => i.value), strings }));
         }
 
         static object Config(int admob, int chartboost, params string[] fsLevels) => new { aFSAc = admob, aFSCc = chartboost, aVCc = 1, aVUc = 0, aFSLN = fsLevels };

@@ -17,16 +17,6 @@ namespace Tests
         private const string ToShop = "MainMenu.ShowPacks PacksMenuView.ToShop OfferPopup.Later";
         private const string RequestError = "popup: PopUp\n  Something went wrong. Please try again later.";
 
-        /// <summary>A start with these preferences (a GAME_PREFS file's JSON); GAME_PREFS is put back after.</summary>
-        private static string Start(string prefs)
-        {
-            string path = Path.GetTempFileName(), old = Environment.GetEnvironmentVariable("GAME_PREFS");
-            File.WriteAllText(path, prefs);
-            Environment.SetEnvironmentVariable("GAME_PREFS", path);
-            try { return Play.Start(); }
-            finally { Environment.SetEnvironmentVariable("GAME_PREFS", old); File.Delete(path); }
-        }
-
         private static string Do(string commands, params string[] more) { return Play.Do(commands.Split(' ').Concat(more).ToArray()); }
 
         private static string Count { get { return Singleton<GameView>.inst.hintsCountText.text; } }
@@ -34,7 +24,7 @@ namespace Tests
         [Fact]
         public void HintPutsTheTappedHexInPlaceAndTheLastOneLeadsToTheShop()
         {
-            Start("{ints:{hints:1}}");
+            Play.StartWith("{ints:{hints:1}}");
             Assert.Contains("  Tap a hex to put it in place\n", Do(ToDemo, "GameView.OnHintPress"));
             var screen = Play.Do("BoardHex[2].OnClick", "wait 1");
             Assert.Contains("[14] RotateAndMove turn Top fixed  BottomRight:Purpur Bottom:Black BottomLeft:Yellow TopLeft:Transparent", screen);
@@ -48,7 +38,7 @@ namespace Tests
         [Fact]
         public void BossLevelSpendsItsOwnHintsAndKeepsItsButtonAtZero()
         {
-            Start("{ints:{hints:0,'level_completed_1-1':1,'level_completed_1-2':1,'level_completed_1-3':1,'level_completed_1-4':1}}");
+            Play.StartWith("{ints:{hints:0,'level_completed_1-1':1,'level_completed_1-2':1,'level_completed_1-3':1,'level_completed_1-4':1}}");
             Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-5].PlayLevel", "BossStartPopup.Play");
             Assert.Equal("1", Count);
             Assert.Contains("[0] NoRotate turn Top fixed", Play.Do("GameView.OnHintPress", "BoardHex[0].OnClick"));
@@ -142,7 +132,7 @@ namespace Tests
         public void VideoHintCreditsItsHintsThenTheButtonShowsTheCooldown()
         {
             UnityEngine.Random.InitState(6);
-            Start("{ints:{hints:0},strings:{server_config:'{gVDelay:3600}'}}");
+            Play.StartWith("{ints:{hints:0},strings:{server_config:'{gVDelay:3600}'}}");
             Assert.Contains("  +1 hints for a video\n  Watch\n", Do(ToDemo, "GameView.OnHintPress"));
             Assert.StartsWith("view: GameView", Play.Do("ShopView.GetVideoHint"));
             Assert.Equal("1", Count);
@@ -168,7 +158,7 @@ namespace Tests
         [InlineData("{ints:{removed_ads:1}}", null)]
         public void OffersControllerPicksTheOfferItsRulesPick(string prefs, string offer)
         {
-            Start(prefs);
+            Play.StartWith(prefs);
             var packs = Play.Do("MainMenu.ShowPacks");
             var screen = Play.Do(packs.Contains("PacksMenuView.OpenOffer") ? "PacksMenuView.OpenOffer" : "PacksMenuView.ToShop");
             if (offer == null)

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -31,10 +29,7 @@ namespace Tests
         [Fact]
         public void SavedGameIsOfferedFirstAndCancelGoesOnToThePacks()
         {
-            string prefs = Path.GetTempFileName();
-            File.Delete(prefs);
-            Environment.SetEnvironmentVariable("GAME_PREFS", prefs);
-            try
+            Play.OnDevice("{}", () =>
             {
                 Play.Start();
                 Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-2].PlayLevel", "BoardHex[3].OnClick", "quit");
@@ -44,12 +39,7 @@ namespace Tests
                 Assert.Contains(Localization.GetText("common_savedGame"), screen);
                 Assert.StartsWith("view: PacksMenuView", Play.Do("PopUp.CancelPress"));
                 NoMissingTexts();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("GAME_PREFS", null);
-                File.Delete(prefs);
-            }
+            });
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Example;
 using Xunit;
 
@@ -11,6 +13,28 @@ namespace Tests
         {
             Commands.Start(beforeStart);
             return Commands.Screen();
+        }
+
+        /// <summary>A start on a device whose saved preferences are this JSON; GAME_PREFS is put back after.</summary>
+        public static string StartWith(string prefs)
+        {
+            string screen = null;
+            OnDevice(prefs, () => screen = Start());
+            return screen;
+        }
+
+        /// <summary>Plays on one device: its preferences file (GAME_PREFS), holding this JSON at first, is kept across the play's starts.</summary>
+        public static void OnDevice(string prefs, Action play)
+        {
+            string path = Path.GetTempFileName(), old = Environment.GetEnvironmentVariable("GAME_PREFS");
+            File.WriteAllText(path, prefs);
+            Environment.SetEnvironmentVariable("GAME_PREFS", path);
+            try { play(); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_PREFS", old);
+                File.Delete(path);
+            }
         }
 
         /// <summary>Runs each command, failing when one is refused; answers the screen after them.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -15,10 +14,7 @@ namespace Tests
         [Fact]
         public void SwitchesFlipSlideAndKeepTheirSettingAcrossARestart()
         {
-            string prefs = Path.GetTempFileName();
-            File.Delete(prefs);
-            Environment.SetEnvironmentVariable("GAME_PREFS", prefs);
-            try
+            Play.OnDevice("{}", () =>
             {
                 Play.Start();
                 Assert.True(Singleton<AudioController>.inst.musicSource.isPlaying);
@@ -44,12 +40,7 @@ namespace Tests
                 Assert.Contains("SoundButton.OnMouseClick (on)", Play.Do("SoundButton.OnMouseClick"));
                 Play.Do("SettingsMenuView.ShowAuthors");
                 Assert.Equal(sounds + 2, Sounds());
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("GAME_PREFS", null);
-                File.Delete(prefs);
-            }
+            });
         }
 
         /// <summary>Progress to reset: level 1-1 won, a treasure, a saved game, ads removed, hints spent.</summary>

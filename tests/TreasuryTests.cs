@@ -13,11 +13,7 @@ namespace Tests
         /// <summary>A start with these saved preferences (ints), GAME_PREFS restored after it.</summary>
         private static string StartWith(params string[] keys)
         {
-            string old = Environment.GetEnvironmentVariable("GAME_PREFS"), path = Path.GetTempFileName();
-            File.WriteAllText(path, "{\"ints\":{" + string.Join(",", keys.Select(k => "\"" + k + "\":1")) + "}}");
-            Environment.SetEnvironmentVariable("GAME_PREFS", path);
-            try { return Play.Start(); }
-            finally { Environment.SetEnvironmentVariable("GAME_PREFS", old); File.Delete(path); }
+            return Play.StartWith("{\"ints\":{" + string.Join(",", keys.Select(k => "\"" + k + "\":1")) + "}}");
         }
 
         private static TreasuryController Treasury => Singleton<TreasuryController>.inst;
