@@ -36,17 +36,7 @@ namespace Tests
         static string Solve(int n)
         {
             if (n > 0) Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-" + n + "].PlayLevel");
-            var board = Singleton<GameBoard>.inst;
-            var solution = Singleton<GameView>.inst.currentLevelInfo.solutionCellsInfo;
-            CellInfo Cell(int k) => board.GetBoardCell(k).boardHex.cellInfo;
-            string screen = null;
-            for (int i = 0; i < solution.Count; i++)
-            {
-                if (solution[i]?.hexInfo == null) continue;
-                if (!Cell(i).IsMatchInfo(solution[i]))
-                    screen = Play.Do("drag " + Enumerable.Range(i + 1, solution.Count - i - 1).First(k => Cell(k).IsMatchInfo(solution[i])) + " " + i);
-                while (Cell(i).hexInfo.currentRotation != solution[i].hexInfo.currentRotation) screen = Play.Do("BoardHex[" + i + "].OnClick");
-            }
+            string screen = Play.Solve();
             Assert.Contains("popup: FinishPanel", screen);
             return screen;
         }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Example;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -43,6 +46,27 @@ namespace Tests
             foreach (var line in lines)
                 Assert.Equal(string.Empty, Commands.Run(line));
             return Commands.Screen();
+        }
+
+        /// <summary>Plays the board to its solution as a player would: swaps into place, then turns.</summary>
+        public static string Solve()
+        {
+            var solution = Singleton<GameView>.inst.currentLevelInfo.solutionCellsInfo;
+            var hexes = Enumerable.Range(0, solution.Count).Select(i => Singleton<GameBoard>.inst.GetBoardCell(i).boardHex.cellInfo?.hexInfo).ToList();
+            var moves = new List<string>();
+            for (int i = 0; i < hexes.Count; i++)
+            {
+                if (hexes[i] == null || hexes[i].IsMatch(solution[i].hexInfo)) continue;
+                int j = hexes.FindIndex(i + 1, h => h != null && !h.@fixed && h.rotationType != RotationType.RotateNoMove && h.IsMatch(solution[i].hexInfo));
+                moves.Add("drag " + j + " " + i);
+                (hexes[i], hexes[j]) = (hexes[j], hexes[i]);
+            }
+            for (int i = 0; i < hexes.Count; i++)
+                if (hexes[i] != null && hexes[i].rotationType != RotationType.NoRotate)
+                    moves.AddRange(Enumerable.Repeat("BoardHex[" + i + "].OnClick", (6 - hexes[i].CurrentRotationNum()) % 6));
+            Do(moves.ToArray());
+            Assert.Empty(Host.Exceptions);
+            return Do("wait 3");
         }
     }
 }

@@ -40,27 +40,6 @@ public class PlayLevelTests : IDisposable
 
     private static HexInfo Hex(int i) => Board.GetBoardCell(i).boardHex.cellInfo?.hexInfo;
 
-    /// <summary>Plays the board to its solution as a player would: swaps into place, then turns.</summary>
-    private static string Solve()
-    {
-        var solution = Singleton<GameView>.inst.currentLevelInfo.solutionCellsInfo;
-        var hexes = Enumerable.Range(0, solution.Count).Select(Hex).ToList();
-        var moves = new List<string>();
-        for (int i = 0; i < hexes.Count; i++)
-        {
-            if (hexes[i] == null || hexes[i].IsMatch(solution[i].hexInfo)) continue;
-            int j = hexes.FindIndex(i + 1, h => h != null && !h.@fixed && h.rotationType != RotationType.RotateNoMove && h.IsMatch(solution[i].hexInfo));
-            moves.Add("drag " + j + " " + i);
-            (hexes[i], hexes[j]) = (hexes[j], hexes[i]);
-        }
-        for (int i = 0; i < hexes.Count; i++)
-            if (hexes[i] != null && hexes[i].rotationType != RotationType.NoRotate)
-                moves.AddRange(Enumerable.Repeat("BoardHex[" + i + "].OnClick", (6 - hexes[i].CurrentRotationNum()) % 6));
-        Play.Do(moves.ToArray());
-        Assert.Empty(Host.Exceptions);
-        return Play.Do("wait 3");
-    }
-
     [Fact]
     public void ALevelFromTheMapShowsItsHeaderBoardAndHints()
     {
@@ -93,7 +72,7 @@ public class PlayLevelTests : IDisposable
     {
         Begin(1);
         Open("pack1", "1-2");
-        Assert.Contains("popup: FinishPanel\n  Level complete!", Solve());
+        Assert.Contains("popup: FinishPanel\n  Level complete!", Play.Solve());
         Assert.Contains("Basic 3\n", Play.Do("FinishPanel.OnNextClick"));
         string screen = Play.Do("GameView.GamePause True", "GamePausePanel.GoToLevelListView");
         Assert.Contains("Basic 2/31", screen);
@@ -107,10 +86,10 @@ public class PlayLevelTests : IDisposable
         Begin(20, "2-1", "2-2", "2-3", "2-4", "2-5", "2-6", "2-7", "2-8", "advanced_pack_popup_shown");
         Open("pack2", "2-9");
         Play.Do("BossStartPopup.Play");
-        Solve();
+        Play.Solve();
         Assert.Matches("^view: PacksMenuView(.|\n)*popup: MasterPackPopup", Play.Do("FinishPanel.OnNextClick"));
         Assert.StartsWith("view: GameView\n  Master\n", Play.Do("MasterPackPopup.TryDemo"));
-        Solve();
+        Play.Solve();
         Assert.Matches("^view: PacksMenuView(.|\n)*popup: MasterPackPopup", Play.Do("FinishPanel.OnNextClick"));
     }
 
@@ -119,9 +98,9 @@ public class PlayLevelTests : IDisposable
     {
         Begin(18, "1-20");
         Open("pack1", "1-19");
-        Assert.Contains("The Advanced pack is now open", Solve());
+        Assert.Contains("The Advanced pack is now open", Play.Solve());
         Play.Do("PackAvaliblePopUp.Later", "FinishPanel.OnMenuClick", "LevelView[1-19].PlayLevel");
-        Assert.DoesNotContain("popup: PackAvaliblePopUp", Solve());
+        Assert.DoesNotContain("popup: PackAvaliblePopUp", Play.Solve());
     }
 
     [Fact]
@@ -134,8 +113,10 @@ public class PlayLevelTests : IDisposable
         Assert.DoesNotContain("popup: BossStartPopup", Play.Do("BossStartPopup.Play"));
         var treasure = Singleton<TreasuryController>.inst.FindTreasureById("tr1");
         Assert.False(treasure.Unlocked);
-        Assert.Contains("You beat the boss!", Solve());
+        Assert.Contains("You beat the boss!", Play.Solve());
         Assert.True(treasure.Unlocked);
+        Assert.Equal("treasureBig1", Singleton<GameView>.inst.finishPanel.prizeImage.sprite.name);
+        Assert.Contains("ClickTreasure tr1  TreasuryView.ClickTreasure tr2 (locked)", Play.Do("FinishPanel.ShowTreasury"));
     }
 
     [Fact]
@@ -169,7 +150,7 @@ public class PlayLevelTests : IDisposable
         Assert.DoesNotContain("popup: BossStartPopup", screen);
         Assert.Contains("[5] no cell", screen);
         Assert.Equal(left, Board.GetSerializedGameState());
-        Solve();
+        Play.Solve();
         Assert.False(Progress.HasUncompletedGames() || PlayerPrefs.HasKey("level_progress_N31"));
     }
 

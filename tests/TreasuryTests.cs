@@ -39,23 +39,6 @@ namespace Tests
         }
 
         [Fact]
-        public void FinishingABossLevelUnlocksItsTreasure()
-        {
-            StartWith("level_completed_1-1", "level_completed_1-2", "level_completed_1-3", "level_completed_1-4");
-            Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-5].PlayLevel", "PopUp.CancelPress", "BossStartPopup.Play",
-                "drag 2 6", "drag 2 8", "drag 2 10", "drag 2 18");
-            for (int i = 0; i < 8; i++) Play.Do(i < 5 ? "BoardHex[5].OnClick" : "BoardHex[11].OnClick");
-            Play.Do("wait 3");
-            Assert.Contains("Analytics [Flurry, Google, Unity] Game.TreasureUnlocked.tr1", Host.Log);
-            Assert.Equal("treasureBig1", Singleton<GameView>.inst.finishPanel.prizeImage.sprite.name);
-            string screen = Play.Do("FinishPanel.ShowTreasury");
-            Assert.StartsWith("view: TreasuryView", screen);
-            Assert.Contains("ClickTreasure tr1  ", screen);
-            Assert.Contains("ClickTreasure tr2 (locked)", screen);
-            Assert.Empty(Host.Exceptions);
-        }
-
-        [Fact]
         public void AnEventUnlocksItsTreasureAndItsPopupLeadsToTheTreasury()
         {
             Play.Start();
