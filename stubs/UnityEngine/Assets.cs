@@ -31,7 +31,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect textureRect { get; private set; }
-        public Rect rect { get { return textureRect; } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {

@@ -251,10 +251,8 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static int frameCount { get; private set; }
+        internal static void Advance(float dt) { time += dt; deltaTime = dt; }
 
-        internal static void Advance(float dt) { time += dt; deltaTime = dt; frameCount++; }
-
-        internal static void Reset() { time = 0; deltaTime = 0; frameCount = 0; }
+        internal static void Reset() { time = 0; deltaTime = 0; }
     }
 }

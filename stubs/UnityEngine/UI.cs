@@ -68,7 +68,6 @@ namespace UnityEngine
 {
     public class CanvasGroup : Behaviour
     {
-        public float alpha = 1;
         public bool blocksRaycasts = true;
     }
 }
