@@ -78,7 +78,9 @@ namespace Tests
             Assert.False(Singleton<InAppController>.inst.IsInitialized);
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             var shop = Play.Do("PacksMenuView.ToShop", "OfferPopup.Later");
-            Assert.StartsWith("view: ShopView\n  5\n  Get hints\n  x8\n  $0.01\n  x20\n  $0.01\n  Save 15%\n  x40\n  $0.01\n  Save 25%\n  x200\n  $0.01\n  Save 55%\n  Unlimited hints\n  $0.01\n", shop);
+            string[] prices = new[] { ".hints.pack1", ".hints.pack2", ".hints.pack3", ".hints.pack4", ".hints.unlimited_pack" }
+                .Select(id => FakeStore.Catalogue[BuildConfigurator.Instance.GetBundleId() + id].price).ToArray();
+            Assert.StartsWith(string.Format("view: ShopView\n  5\n  Get hints\n  x8\n  {0}\n  x20\n  {1}\n  Save 15%\n  x40\n  {2}\n  Save 25%\n  x200\n  {3}\n  Save 55%\n  Unlimited hints\n  {4}\n", prices), shop);
             Assert.StartsWith("view: ShopView", Play.Do("ShopView.Close", "PackView[pack1].ShowPack", "LevelsMenuView.ToShop"));
         }
 
@@ -145,16 +147,16 @@ namespace Tests
         public void OfferPopupShowsTitlePriceAndSavingAndBuyEndsUnpaid()
         {
             Play.Start();
-            Assert.Contains("popup: OfferPopup\n  Special offer\n  Hints + no ads\n  $0.01\n  Save 35%\n", Play.Do("MainMenu.ShowPacks", "PacksMenuView.ToShop"));
+            Assert.Contains("popup: OfferPopup\n  Special offer\n  Hints + no ads\n  $1.99\n  Save 35%\n", Play.Do("MainMenu.ShowPacks", "PacksMenuView.ToShop"));
             Assert.Contains(RequestError, Play.Do("OfferPopup.Buy"));
             Assert.Contains(Host.Log, l => l.EndsWith("PurchaseClick {Item=OfferPack1}"));
             Assert.False(Singleton<PlayerProgressManager>.inst.IsRemovedAds);
         }
 
         [Theory]
-        [InlineData("{ints:{removed_ads:1,master_pack_unlocked:1}}", "Unlimited hints\n  $0.01\n  Save 25%")]
-        [InlineData("{ints:{removed_ads:1,'level_completed_2-9':1},strings:{server_config:\"{gSOLevel:'2-9'}\"}}", "Hints + Master pack\n  $0.01\n  Save 35%")]
-        [InlineData("{ints:{hints:-999}}", "Master pack + no ads\n  $0.01\n  Save 30%")]
+        [InlineData("{ints:{removed_ads:1,master_pack_unlocked:1}}", "Unlimited hints\n  $15.99\n  Save 25%")]
+        [InlineData("{ints:{removed_ads:1,'level_completed_2-9':1},strings:{server_config:\"{gSOLevel:'2-9'}\"}}", "Hints + Master pack\n  $2.99\n  Save 35%")]
+        [InlineData("{ints:{hints:-999}}", "Master pack + no ads\n  $1.99\n  Save 30%")]
         [InlineData("{ints:{removed_ads:1}}", null)]
         public void OffersControllerPicksTheOfferItsRulesPick(string prefs, string offer)
         {

@@ -1,5 +1,6 @@
-// Stand-in of Unity IAP (UnityEngine.Purchasing): a store kept in memory that, like Unity IAP's
-// own fake store, lists the builder's products with fake metadata. Purchases are never paid
+// Stand-in of Unity IAP (UnityEngine.Purchasing): a store kept in memory that lists the builder's
+// products found in its catalogue (FakeStore.Catalogue: each product's price and title, as entered
+// in the store's console). Purchases are never paid
 // unless a test pays the next one with FakeStore.PayNextPurchase(). Answers come a frame later.
 using System;
 using System.Collections;
@@ -72,10 +73,10 @@ namespace UnityEngine.Purchasing
 
     public class Product
     {
-        internal Product(ProductDefinition definition)
+        internal Product(ProductDefinition definition, (string price, string title) entry)
         {
             this.definition = definition;
-            metadata = new ProductMetadata { localizedPriceString = "$0.01", localizedTitle = "Fake title for " + definition.id };
+            metadata = new ProductMetadata { localizedPriceString = entry.price, localizedTitle = entry.title };
         }
 
         public ProductDefinition definition { get; private set; }
@@ -144,6 +145,22 @@ namespace UnityEngine.Purchasing
     {
         public const string Name = "fake";
 
+        /// <summary>The store's catalogue: price and title of each product id it sells.</summary>
+        public static readonly Dictionary<string, (string price, string title)> Catalogue = new Dictionary<string, (string, string)>
+        {
+            { "com.bravinor.hex.nd.hints.pack1", ("$1.99", "Hints pack 1") },
+            { "com.bravinor.hex.nd.hints.pack1.1", ("$1.99", "Hints pack 1") },
+            { "com.bravinor.hex.nd.hints.pack2", ("$3.99", "Hints pack 2") },
+            { "com.bravinor.hex.nd.hints.pack3", ("$5.99", "Hints pack 3") },
+            { "com.bravinor.hex.nd.hints.pack4", ("$14.99", "Hints pack 4") },
+            { "com.bravinor.hex.nd.hints.unlimited_pack", ("$19.99", "Unlimited hints") },
+            { "com.bravinor.hex.nd.master.pack1", ("$1.99", "Master pack") },
+            { "com.bravinor.hex.nd.offers.pack1", ("$1.99", "Hints + no ads") },
+            { "com.bravinor.hex.nd.offers.pack2", ("$2.99", "Hints + Master pack") },
+            { "com.bravinor.hex.nd.offers.pack3", ("$15.99", "Unlimited hints offer") },
+            { "com.bravinor.hex.nd.offers.pack4", ("$1.99", "Master pack + no ads") },
+        };
+
         private static bool payNext;
         private static int transactions;
         private static readonly Dictionary<string, (string transaction, string receipt)> owned = new Dictionary<string, (string, string)>();
@@ -159,7 +176,8 @@ namespace UnityEngine.Purchasing
         internal FakeStore(IStoreListener listener, IEnumerable<ProductDefinition> definitions)
         {
             this.listener = listener;
-            products = new ProductCollection(definitions.Select(d => new Product(d)).ToArray());
+            products = new ProductCollection(definitions.Where(d => Catalogue.ContainsKey(d.storeSpecificId))
+                .Select(d => new Product(d, Catalogue[d.storeSpecificId])).ToArray());
             foreach (var p in products.all)
                 if (owned.TryGetValue(p.definition.id, out var o)) { p.transactionID = o.transaction; p.receipt = o.receipt; }
         }
