@@ -51,6 +51,12 @@ namespace Example
                 case "resume":
                     Host.Pause(false);
                     break;
+                case "notification":
+                    var reminder = BraviNor.PlatformUtils.Notifications.Scheduled.FirstOrDefault();
+                    if (reminder == null) return "no reminder scheduled";
+                    BraviNor.PlatformUtils.Notifications.OpenFromNotification(reminder.Id);
+                    Host.Pause(false);
+                    break;
                 case "quit":
                     Host.Quit();
                     return string.Empty;

@@ -158,10 +158,9 @@ namespace Tests
             Assert.Equal("Come back now and get 2 free hints!", reminder.Message2);
             Play.Do("resume");
             Assert.Empty(Notifications.Scheduled);
-            Play.Do("pause");
-            Assert.True(Notifications.OpenFromNotification(reminder.Id));
-            Play.Do("resume", "pause", "resume");
+            Play.Do("pause", "notification", "pause", "resume");
             Assert.Equal(3, PlayerPrefs.GetInt("hints"));
+            Assert.Equal("no reminder scheduled", Example.Commands.Run("notification"));
             Assert.Single(Host.Log, l => l.Contains("NotificationClicked"));
             Play.Do("MainMenu.ShowSettings", "NotificationsButton.OnMouseClick", "pause");
             Assert.Empty(Notifications.Scheduled);
@@ -179,8 +178,7 @@ namespace Tests
             Start(null, ("hints", hints));
             Play.Do("pause");
             Assert.Equal(hintsLine, Notifications.Scheduled.Single().Message2 != null);
-            Notifications.OpenFromNotification(3113);
-            Play.Do("resume");
+            Play.Do("notification");
             Assert.Equal(after, PlayerPrefs.GetInt("hints"));
             Assert.Empty(Host.Exceptions);
         }
