@@ -15,6 +15,12 @@ namespace Example
                 TizenAdLibExample.Run(Console.Out);
                 return;
             }
+            string build = Environment.GetEnvironmentVariable("GAME_BUILD");
+            if (!string.IsNullOrEmpty(build) && !Enum.IsDefined(typeof(BuildConfigurator.BuildType), build))
+            {
+                Console.Error.WriteLine("GAME_BUILD: unknown build type " + build + "; one of " + string.Join(", ", Enum.GetNames(typeof(BuildConfigurator.BuildType))));
+                Environment.Exit(1);
+            }
             Commands.Start();
             Console.Write(Commands.Screen());
             string line;

@@ -49,6 +49,12 @@ namespace Example
             settings.AdvancedLastLevel = "2-9";
             settings.MasterLastLevel = "3-9";
             settings.TestButtonEnabled = true;
+            string build = Environment.GetEnvironmentVariable("GAME_BUILD");
+            if (!string.IsNullOrEmpty(build))
+            {
+                settings.BuildType = (BuildConfigurator.BuildType)Enum.Parse(typeof(BuildConfigurator.BuildType), build);
+                settings.OverridePlatfrom = true;
+            }
             Add<Localization>(Obj("Localization", null));
             var app = Add<ApplicationController>(Obj("ApplicationController", null));
             app.jaFont = new Font("Japanese");

@@ -151,7 +151,9 @@ namespace Tests
         [Fact]
         public void TizenBuildHidesSyncNotificationsAndSharing()
         {
-            Play.Start(() => NewBuild(BuildConfigurator.BuildType.Tizen, true));
+            Environment.SetEnvironmentVariable("GAME_BUILD", "Tizen");
+            try { Play.Start(); }
+            finally { Environment.SetEnvironmentVariable("GAME_BUILD", null); }
             string settings = Play.Do(Settings);
             Assert.DoesNotContain("SyncButton", settings);
             Assert.DoesNotContain("NotificationsButton", settings);
