@@ -87,7 +87,8 @@ namespace Example
                 key = target.Substring(open + 1).TrimEnd(']');
                 target = target.Substring(0, open);
             }
-            var button = Buttons().FirstOrDefault(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Any(i =>
+            var top = Topmost();
+            var button = Buttons().Where(b => Reachable(b, top)).FirstOrDefault(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Any(i =>
             {
                 var t = b.onClick.GetPersistentTarget(i);
                 return t != null && t.GetType().Name == target && b.onClick.GetPersistentMethodName(i) == method
@@ -99,7 +100,7 @@ namespace Example
                 button.onClick.Invoke();
                 return string.Empty;
             }
-            var handler = Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(m => m.GetType().Name == target && m.isActiveAndEnabled && m is IEventSystemHandler);
+            var handler = Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(m => m.GetType().Name == target && m.isActiveAndEnabled && m is IEventSystemHandler && Reachable(m, top));
             var gesture = handler?.GetType().GetMethod(method, new[] { typeof(PointerEventData) });
             if (gesture == null) return "nothing on screen answers " + command;
             var delta = (argument ?? "0,0").Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
@@ -122,6 +123,7 @@ namespace Example
         private static string Drag(int from, int to)
         {
             if (!Singleton<GameView>.inst.isActive()) return "no board on screen";
+            if (!Reachable(Singleton<GameBoard>.inst, Topmost())) return "nothing on screen answers drag";
             BoardCell source = Singleton<GameBoard>.inst.GetBoardCell(from), target = Singleton<GameBoard>.inst.GetBoardCell(to);
             var hex = source.boardHex;
             if (hex == null || !hex.gameObject.activeInHierarchy || !target.gameObject.activeInHierarchy) return "no hex there";
@@ -139,12 +141,34 @@ namespace Example
             return Object.FindObjectsOfType<Button>().Where(b => b.isActiveAndEnabled && b.interactable);
         }
 
+        /// <summary>The open popups in drawing order: later in the hierarchy is drawn over earlier.</summary>
+        private static List<MonoBehaviour> Popups()
+        {
+            return Object.FindObjectsOfType<MonoBehaviour>().Where(m => m is IPopup && m.gameObject.activeInHierarchy).OrderBy(m => DrawOrder(m.transform), StringComparer.Ordinal).ToList();
+        }
+
+        private static MonoBehaviour Topmost() { return Popups().LastOrDefault(); }
+
+        private static string DrawOrder(Transform t)
+        {
+            return t.parent == null ? "" : DrawOrder(t.parent) + "/" + t.parent.Cast<Transform>().ToList().IndexOf(t).ToString("D4");
+        }
+
+        /// <summary>While a popup is open, a player can touch only what lies inside the topmost one.</summary>
+        private static bool Reachable(Component c, MonoBehaviour top)
+        {
+            if (top == null) return true;
+            for (var t = c.transform; t != null; t = t.parent)
+                if (t == top.transform) return true;
+            return false;
+        }
+
         /// <summary>The screen as text: the view, the open popups, their texts and buttons, the board.</summary>
         public static string Screen()
         {
             var text = new StringBuilder();
             var view = Singleton<ViewManager>.inst.CurrentView as MonoBehaviour;
-            var popups = Object.FindObjectsOfType<MonoBehaviour>().Where(m => m is IPopup && m.gameObject.activeInHierarchy).ToList();
+            var popups = Popups();
             if (view != null && view.gameObject.activeInHierarchy) Describe(text, "view", view, popups);
             foreach (var popup in popups) Describe(text, "popup", popup, popups);
             if (view is GameView) Board(text);
@@ -160,7 +184,7 @@ namespace Example
                 text.AppendLine("  " + label.text.Replace("\n", " / "));
             var taps = part.GetComponentsInChildren<Button>().Where(b => b.isActiveAndEnabled && b.interactable && Own(b))
                 .SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount()).Select(i => Name(b.onClick, i))).Where(n => n != null).Distinct().ToList();
-            if (taps.Count > 0) text.AppendLine("  buttons: " + string.Join("  ", taps));
+            if (taps.Count > 0 && (popups.Count == 0 || part == popups.Last())) text.AppendLine("  buttons: " + string.Join("  ", taps));
         }
 
         private static bool Inside(Transform t, Transform root, List<GameObject> excluded)

@@ -216,13 +216,6 @@ namespace Example
 
         private static void BuildPopups(Transform canvas)
         {
-            var popUp = View<PopUp>(canvas);
-            Wire(popUp.okButton, popUp, "OkPress");
-            Wire(popUp.cancelButton, popUp, "CancelPress");
-            popUp.okText.transform.SetParent(popUp.okButton.transform);
-            popUp.cancelText.transform.SetParent(popUp.cancelButton.transform);
-            popUp.textEqualer.texts = new[] { popUp.okText, popUp.cancelText };
-
             var input = View<InputPopUp>(canvas);
             Wire(input.okButton, input, "OkPress");
             Wire(input.cancelButton, input, "CancelPress");
@@ -273,6 +266,14 @@ namespace Example
             var recommendation = View<RecomendationPopup>(canvas);
             Wire(recommendation.okText.gameObject.AddComponent<Button>(), recommendation, "OpenGameUrl");
             Wire(recommendation.cancelText.gameObject.AddComponent<Button>(), recommendation, "Close");
+
+            // the general message popup lies over the others: the code opens it over them
+            var popUp = View<PopUp>(canvas);
+            Wire(popUp.okButton, popUp, "OkPress");
+            Wire(popUp.cancelButton, popUp, "CancelPress");
+            popUp.okText.transform.SetParent(popUp.okButton.transform);
+            popUp.cancelText.transform.SetParent(popUp.cancelButton.transform);
+            popUp.textEqualer.texts = new[] { popUp.okText, popUp.cancelText };
         }
 
         private static void WireShare(Object target, Button fb, Button tw, Button vk, Button ig)

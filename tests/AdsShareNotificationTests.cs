@@ -74,7 +74,7 @@ namespace Tests
             Chartboost.NoAdReady = noChartboostAd;
             Play.Do("MainMenu.ShowPacks", "PacksMenuView.ToShop", "OfferPopup.Later", "ShopView.GetVideoHint", "wait 1");
             Assert.Equal(1, PlayerPrefs.GetInt("hints"));
-            Assert.Contains("popup: BossStartPopup", Play.Do("PackView[pack1].ShowPack", "LevelView[1-5].PlayLevel"));
+            Assert.Contains("popup: BossStartPopup", Play.Do("PackView[pack1].ShowPack", "PopUp.CancelPress", "LevelView[1-5].PlayLevel"));
             Assert.Contains("Basic 6", Play.Do("BossStartPopup.Skip", "wait 1"));
             Assert.Equal(2, Host.Log.Count(l => l.StartsWith(video)));
             Assert.Empty(Host.Exceptions);

@@ -39,7 +39,7 @@ namespace Tests
         public void BossLevelSpendsItsOwnHintsAndKeepsItsButtonAtZero()
         {
             Play.StartWith("{ints:{hints:0,'level_completed_1-1':1,'level_completed_1-2':1,'level_completed_1-3':1,'level_completed_1-4':1}}");
-            Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-5].PlayLevel", "BossStartPopup.Play");
+            Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "PopUp.CancelPress", "LevelView[1-5].PlayLevel", "BossStartPopup.Play");
             Assert.Equal("1", Count);
             Assert.Contains("[0] NoRotate turn Top fixed", Play.Do("GameView.OnHintPress", "BoardHex[0].OnClick"));
             Assert.Equal("0", Count);
@@ -136,7 +136,7 @@ namespace Tests
             UnityEngine.Random.InitState(6);
             Play.StartWith("{ints:{hints:0},strings:{server_config:'{gVDelay:3600}'}}");
             Assert.Contains("  +1 hints for a video\n  Watch\n", Do(ToDemo, "GameView.OnHintPress"));
-            Assert.StartsWith("view: GameView", Play.Do("ShopView.GetVideoHint"));
+            Assert.StartsWith("view: GameView", Play.Do("OfferPopup.Later", "ShopView.GetVideoHint"));
             Assert.Equal("1", Count);
             var shop = Play.Do("GameView.OnHintPress", "BoardHex[1].OnClick", "GameView.OnHintPress");
             Assert.Matches(@"view: ShopView\n  0\n(.*\n)*  00:59:\d\d\n", shop);
@@ -179,7 +179,8 @@ namespace Tests
             Assert.DoesNotContain("MasterPackPopup", screen);
             Assert.Equal("4-1", Singleton<GameView>.inst.currentLevel.title);
             Assert.Contains(RequestError, Play.Do("GameView.GamePause True", "GamePausePanel.GoToLevelListView", "PackView[pack3].ShowPack", "MasterPackPopup.BuyPack1"));
-            Assert.Contains("PackView[pack3].ShowPack (locked)", Play.Do("PopUp.OkPress"));
+            Assert.Contains("buttons: MasterPackPopup.TryDemo  MasterPackPopup.BuyPack1", Play.Do("PopUp.OkPress"));
+            Assert.Contains("PackView[pack3].ShowPack (locked)", Play.Do("MasterPackPopup.Close"));
             // only a paid purchase opens it
             FakeStore.PayNextPurchase();
             screen = Play.Do("PackView[pack3].ShowPack", "MasterPackPopup.BuyPack1");

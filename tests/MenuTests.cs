@@ -63,7 +63,7 @@ namespace Tests
         {
             Play.Start();
             Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-1].PlayLevel",
-                "BoardHex[3].OnClick", "BoardHex[3].OnClick", "wait 2", "FinishPanel.OnMenuClick");
+                "BoardHex[3].OnClick", "BoardHex[3].OnClick", "wait 2", "OfferPopup.Later", "FinishPanel.OnMenuClick");
             string map = Play.Do("back");
 
             Assert.Contains("Basic 1/31", map);

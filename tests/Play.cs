@@ -66,7 +66,9 @@ namespace Tests
                     moves.AddRange(Enumerable.Repeat("BoardHex[" + i + "].OnClick", (6 - hexes[i].CurrentRotationNum()) % 6));
             Do(moves.ToArray());
             Assert.Empty(Host.Exceptions);
-            return Do("wait 3");
+            string screen = Do("wait 3");
+            // an offer that opens over the finish is put off, as a player does
+            return screen.Contains("popup: OfferPopup") ? Do("OfferPopup.Later") : screen;
         }
     }
 }

@@ -136,6 +136,18 @@ public class PlayLevelTests : IDisposable
     }
 
     [Fact]
+    public void AnOpenPopupCoversTheBoardFromDragsAndTaps()
+    {
+        Begin(0);
+        Open("pack1", "1-2");
+        string start = Board.GetSerializedGameState();
+        Assert.DoesNotContain("GameView.OnHintPress", Play.Do("GameView.GamePause True"));
+        Assert.Equal("nothing on screen answers drag", Example.Commands.Run("drag 0 1"));
+        Assert.Equal("nothing on screen answers BoardHex[0].OnClick", Example.Commands.Run("BoardHex[0].OnClick"));
+        Assert.Equal(start, Board.GetSerializedGameState());
+    }
+
+    [Fact]
     public void ALevelLeftAfterAMoveIsOfferedAfterARestartRestoredAsLeftAndDroppedWhenSolved()
     {
         Begin(30);
@@ -165,7 +177,7 @@ public class PlayLevelTests : IDisposable
         Assert.DoesNotContain("Tap a highlighted hex", screen);
         Assert.Contains("[3] RotateNoMove turn TopLeft  ", screen);
         Assert.Contains("popup: FinishPanel", Play.Do("BoardHex[3].OnClick"));
-        Assert.DoesNotContain("Tap a highlighted hex", Play.Do("FinishPanel.OnNextClick"));
+        Assert.DoesNotContain("Tap a highlighted hex", Play.Do("OfferPopup.Later", "FinishPanel.OnNextClick"));
     }
 
     [Theory]

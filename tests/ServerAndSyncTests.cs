@@ -191,7 +191,7 @@ namespace Tests
         public void SyncWithTheServerDownFailsQuietly()
         {
             Device(Prefs("\"level_completed_1-1\":1,\"hints\":9"), serverUp: false);
-            string screen = SyncOn() + Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-2].PlayLevel", "drag 0 2");
+            string screen = SyncOn() + Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "PopUp.CancelPress", "LevelView[1-2].PlayLevel", "drag 0 2");
             Assert.DoesNotContain("Something went wrong", screen);
             Assert.Contains(Host.Log, l => l.StartsWith("HEXUS, Download progress, response error"));
             Assert.True(PlayerProgressManager.inst.IsLevelCompleted("1-1") && PlayerProgressManager.inst.IsLevelCompleted("1-2"));
@@ -237,7 +237,7 @@ namespace Tests
             UnityEngine.Random.InitState(1);
             Device(Prefs("\"pack_progress_pack1\":6,\"pack_progress_pack2\":2"));
             Assert.Contains("Analytics [Flurry, Google, Unity] Game.ProgressTransferred", Host.Log);
-            string levels = Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack");
+            string levels = Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "PopUp.CancelPress");
             Assert.Contains("LevelView[1-6].PlayLevel (done)  LevelView[1-7].PlayLevel (open)", levels);
             Assert.True(TreasuryController.inst.FindTreasureById("tr1").Unlocked);
             Assert.True(PlayerProgressManager.inst.IsLevelCompleted("2-2") && !PlayerPrefs.HasKey("pack_progress_pack1"));

@@ -48,7 +48,7 @@ namespace Tests
         {
             Play.Start();
             Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-1].PlayLevel", "BoardHex[3].OnClick", "BoardHex[3].OnClick",
-                "wait 2", "FinishPanel.OnMenuClick", "back", "LevelView[1-2].PlayLevel", "BoardHex[0].OnClick", "GameView.GamePause True");
+                "wait 2", "OfferPopup.Later", "FinishPanel.OnMenuClick", "back", "LevelView[1-2].PlayLevel", "BoardHex[0].OnClick", "GameView.GamePause True");
             var progress = Singleton<PlayerProgressManager>.inst;
             Singleton<TreasuryController>.inst.FindTreasureById("tr3").Unlock();
             progress.SetRemovedAds();

@@ -56,7 +56,7 @@ namespace Tests
         {
             Play.Start();
             Play.Do("MainMenu.ShowPacks", "PackView[pack1].ShowPack", "LevelView[1-2].PlayLevel", "drag 0 2", "wait 1",
-                "FinishPanel.Share", "SharePopUp.ShareFB", "wait 1");
+                "OfferPopup.Later", "FinishPanel.Share", "SharePopUp.ShareFB", "wait 1");
             Assert.DoesNotContain("TreasureRecievedPopup", Play.Do("PopUp.OkPress"));
             Assert.True(Treasury.treasure14PopupScheduled);
             string screen = Play.Do("FinishPanel.OnNextClick");
@@ -75,7 +75,7 @@ namespace Tests
             Play.Do("MainMenu.ShowTreasury");
             Assert.False(Treasury.FindTreasureById("tr16").Unlocked);
             FakeStore.PayNextPurchase();
-            Play.Do("back", "MainMenu.ShowPacks", "PacksMenuView.ToShop", "ShopView.BuyInfHints", "wait 1");
+            Play.Do("back", "MainMenu.ShowPacks", "PacksMenuView.ToShop", "OfferPopup.Later", "ShopView.BuyInfHints", "wait 1");
             Assert.True(Singleton<PlayerProgressManager>.inst.IsUnlimitedHints);
             Assert.False(Treasury.FindTreasureById("tr16").Unlocked);
             Assert.Contains("ClickTreasure tr16  ", Play.Do("PacksMenuView.ToMainMenu", "MainMenu.ShowTreasury"));

@@ -117,7 +117,7 @@ public class MasterPackPopup : Singleton<MasterPackPopup>, IPopup
         }
         else if (result.FailureReason != PurchaseFailureReason.UserCancelled)
         {
-            PopUp.inst.PopupInfo(Localization.GetText("util_requestError"));
+            PopUp.inst.PopupInfo(Localization.GetText("util_requestError"), TryPopup);
         }
     }
 
