@@ -117,6 +117,8 @@ namespace Example
             var settings = View<SettingsMenuView>(canvas);
             Toggle<SyncButton>(settings.syncBlock.transform);
             Toggle<NotificationsButton>(settings.notificationBlock.transform);
+            settings.syncText.transform.SetParent(settings.syncBlock.transform);
+            settings.notificationsText.transform.SetParent(settings.notificationBlock.transform);
             Toggle<SoundButton>(settings.transform);
             Toggle<MusicButton>(settings.transform);
             Wire(settings.authorsText.gameObject.AddComponent<Button>(), settings, "ShowAuthors");

@@ -58,7 +58,7 @@ namespace BraviNor.PlatformUtils
         {
             CancelNotification(id);
             scheduled.Add(new ScheduledNotification(id, delaySeconds, message, message2));
-            Debug.Log("Notification " + id + " scheduled in " + delaySeconds + " s: " + message);
+            Debug.Log("Notification " + id + " scheduled in " + delaySeconds + " s: " + message + (string.IsNullOrEmpty(message2) ? "" : " " + message2));
         }
 
         public static void CancelNotification(int id) { scheduled.RemoveAll(n => n.Id == id); }
