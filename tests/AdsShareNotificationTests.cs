@@ -65,18 +65,21 @@ namespace Tests
             Assert.Empty(Host.Exceptions);
         }
 
+        /// <summary>With a Chartboost video that failed to load, the next request caches one for the one after.</summary>
         [Theory]
-        [InlineData(false, "Chartboost: showing a rewarded video")]
-        [InlineData(true, "Unity Ads: showing")]
-        public void RewardedVideoForTheVideoHintAndTheBossSkip(bool noChartboostAd, string video)
+        [InlineData(false, false, "Chartboost,Chartboost")]
+        [InlineData(true, true, "Unity Ads,Unity Ads")]
+        [InlineData(true, false, "Unity Ads,Chartboost")]
+        public void RewardedVideoForTheVideoHintAndTheBossSkip(bool noChartboostAd, bool stillNoAd, string videos)
         {
             Start(Config(0, 1), Enumerable.Range(1, 4).Select(n => ("level_completed_1-" + n, 1)).Append(("hints", 0)).ToArray());
             Chartboost.NoAdReady = noChartboostAd;
+            Chartboost.NoAdReady = stillNoAd;
             Play.Do("MainMenu.ShowPacks", "PacksMenuView.ToShop", "OfferPopup.Later", "ShopView.GetVideoHint", "wait 1");
             Assert.Equal(1, PlayerPrefs.GetInt("hints"));
             Assert.Contains("popup: BossStartPopup", Play.Do("PackView[pack1].ShowPack", "PopUp.CancelPress", "LevelView[1-5].PlayLevel"));
             Assert.Contains("Basic 6", Play.Do("BossStartPopup.Skip", "wait 1"));
-            Assert.Equal(2, Host.Log.Count(l => l.StartsWith(video)));
+            Assert.Equal(videos, string.Join(",", Host.Log.Where(l => l.StartsWith("Chartboost: showing a rewarded") || l.StartsWith("Unity Ads: showing")).Select(l => l.Substring(0, l.IndexOf(':')))));
             Assert.Empty(Host.Exceptions);
         }
 

@@ -48,6 +48,8 @@ namespace Tests
             var screen = Play.Do("GameView.OnHintPress");
             Assert.StartsWith("view: GameView", screen);
             Assert.DoesNotContain("Tap a hex", screen);
+            Singleton<PlayerProgressManager>.inst.ResetProgress();
+            Assert.Equal(1, Singleton<PlayerProgressManager>.inst.GetHintsAvalibleGameMode());
         }
 
         [Fact]

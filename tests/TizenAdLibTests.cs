@@ -1,6 +1,6 @@
 // Tests of the Tizen AdLib wrapper (AdProvider) over the native stand-in (stubs/adlib/adlib.c):
 // a loaded banner reaches its listener, a loaded and shown interstitial reports loaded, opened,
-// closed. They leave the library initialized, since DeinitAdlib drops the wrapper's banner map.
+// closed; after a deinit, a new init serves banners again.
 using System;
 using System.Collections.Generic;
 using Tizen.AdLib;
@@ -31,6 +31,7 @@ namespace Tests
         [Fact]
         public void LoadedBannerReachesItsListener()
         {
+            Assert.Equal(ErrorType.ADLIB_AD_NO_ERROR, Init().DeinitAdlib());
             AdProvider ads = Init();
             var recorder = new Recorder();
             IntPtr banner;

@@ -80,6 +80,9 @@ public class ABTestsController : Singleton<ABTestsController> {
 	#endregion
 
 	void CheckTests() {
+		// Segments are drawn once, even if the config event fires again.
+		ServerConfig.inst.OnConfigUpdated -= CheckTests;
+
 		// A test is joined only if its id is listed in the config's abA.
 		foreach (ABTests test in Enum.GetValues(typeof(ABTests))) {
 			if (IsTestActive(test)) {

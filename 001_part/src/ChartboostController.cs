@@ -47,6 +47,8 @@ public class ChartboostController : IFSAdsProvider, IVideoAdsProvider {
 			// already cleared the callback, so a finished view is not reported a second time as
 			// skipped.
 			CallExternalCallback(true, false);
+			// A skipped video is replaced too, so the next request has one to show.
+			Chartboost.cacheRewardedVideo(CBLocation.Default);
 		};
 
 		closeFSDelegate = (CBLocation location) => {
@@ -104,6 +106,8 @@ public class ChartboostController : IFSAdsProvider, IVideoAdsProvider {
 		externalCallback = callback;
 		if (!Chartboost.hasRewardedVideo(CBLocation.Default)) {
 			CallExternalCallback(false, false);
+			// None was loaded (an earlier load failed), so one is cached for the next request.
+			Chartboost.cacheRewardedVideo(CBLocation.Default);
 		} else {
 			ignoreFail = false;
 			AudioController.inst.PauseMusic();

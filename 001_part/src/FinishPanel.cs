@@ -41,6 +41,7 @@ public class FinishPanel : MonoBehaviour, IOverlay, IPopup
 
     public GameObject tutorial;
     public Image tutArrow;
+    private float tutArrowY;
 
 
     /// <summary>
@@ -55,6 +56,7 @@ public class FinishPanel : MonoBehaviour, IOverlay, IPopup
 
         originalPositionLeftPanel = LeftPanel.anchoredPosition;
         originalPositionRightPanel = RightPanel.anchoredPosition;
+        tutArrowY = tutArrow.rectTransform.anchoredPosition.y;
 
         ResetPanels();
     }
@@ -325,7 +327,7 @@ public class FinishPanel : MonoBehaviour, IOverlay, IPopup
 
     private void AnimEnd()
     {
-		// Endless ping-pong spin. Close hides it and zeroes its scale.
+		// Endless ping-pong spin. Close stops it, hides it and zeroes its scale.
 		LeanTween.rotateAround(treasuryShine.gameObject, Vector3.forward, 360f, 80f).setLoopPingPong();
         prizeImage.rectTransform.localPosition = Vector2.zero;
         // Zero scale and centre position mean the next ShowPrize grows from nothing at the middle.
@@ -343,16 +345,21 @@ public class FinishPanel : MonoBehaviour, IOverlay, IPopup
     public void ShowTreasureTutorial()
     {
         // Skipped for good once the "treasury_opened" preference exists. The arrow then bobs 40
-        // units forever.
+        // units until the tutorial closes.
         if (PlayerPrefs.HasKey("treasury_opened"))
             return;
 
         tutorial.SetActive(true);
-        LeanTween.moveLocalY(tutArrow.gameObject, tutArrow.rectTransform.anchoredPosition.y - 40, 1f).setRepeat(-1).setLoopPingPong();
+        // A bob left running by an earlier showing is replaced, and each one starts from the
+        // arrow's place at Initialize.
+        LeanTween.cancel(tutArrow.gameObject);
+        tutArrow.rectTransform.anchoredPosition = new Vector2(tutArrow.rectTransform.anchoredPosition.x, tutArrowY);
+        LeanTween.moveLocalY(tutArrow.gameObject, tutArrowY - 40, 1f).setRepeat(-1).setLoopPingPong();
     }
 
     public void CloseTreasureTutorial()
     {
+        LeanTween.cancel(tutArrow.gameObject);
         tutorial.SetActive(false);
     }
 
@@ -361,6 +368,7 @@ public class FinishPanel : MonoBehaviour, IOverlay, IPopup
         congratulationsText.enabled = false;
         headerText.enabled = false;
         ResetPanels();
+        LeanTween.cancel(treasuryShine.gameObject);
         treasuryShine.localScale = Vector2.zero;
         treasuryShine.gameObject.SetActive(false);
         blocker.SetActive(false);

@@ -121,8 +121,8 @@ public class GameBoard : Singleton<GameBoard>
 
         boardCells.Clear();
 
-        cellsContainer.transform.rotation = new Quaternion(0, 0, 0, 0);
-        cellsContainerBackground.transform.rotation = new Quaternion(0, 0, 0, 0);
+        cellsContainer.transform.rotation = Quaternion.identity;
+        cellsContainerBackground.transform.rotation = Quaternion.identity;
     }
 
 

@@ -134,14 +134,16 @@ public class HexInfo {
 
 	/// <summary>
 	/// Two hexes match only with the same rotation type and exactly the same set of
-	/// direction-to-colour entries. The current rotation is not compared. If hi has no colours,
-	/// this matches only when this hex also has none.
+	/// direction-to-colour entries. The current rotation is not compared. If either hex has no
+	/// colours, they match only when the other also has none.
 	/// </summary>
 	public bool IsMatch(HexInfo hi) {
 		if (hi == null)
 			return false;
 		if (hi.lineColors == null)
 			return lineColors == null || lineColors.Count == 0;
+		if (lineColors == null)
+			return hi.lineColors.Count == 0;
 
 		if (hi.rotationType != rotationType)
 			return false;

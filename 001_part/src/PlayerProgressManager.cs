@@ -227,7 +227,7 @@ public class PlayerProgressManager : Singleton<PlayerProgressManager>
 		foreach (LevelListItemInfo li in Singleton<LevelSerialization>.inst.AllLevelsList)
 		{
 			PlayerPrefs.DeleteKey("level_completed_" + li.title);
-			PlayerPrefs.DeleteKey("boss_hints_left_" + li.title);
+			PlayerPrefs.DeleteKey("boss_hints_left_" + li.fileName);
 		}
 
 		RemoveAllUncompletedGames();

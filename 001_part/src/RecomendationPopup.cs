@@ -77,8 +77,8 @@ public class RecomendationPopup : Singleton<RecomendationPopup>, IPopup
             // Must come after CheckShow, which sets serverConfigDO.
             this.LoadInfo();
             this.callback = callback;
-			// Stores only the day of the month, which CheckShow compares with today's day number.
-			PlayerPrefs.SetInt("recommend_shown__day", System.DateTime.Now.Day);
+			// Stores today's day number (days since 0001-01-01), which CheckShow compares with today's.
+			PlayerPrefs.SetInt("recommend_shown__day", (System.DateTime.Today - System.DateTime.MinValue).Days);
 			return true;
         }
 		return false;
@@ -111,7 +111,7 @@ public class RecomendationPopup : Singleton<RecomendationPopup>, IPopup
 		// Also requires an enabled config, a loaded sprite, a game that is not installed and a
 		// recommendation that was never clicked.
 		return serverConfigDO != null && serverConfigDO.rEn && Singleton<ServerConfig>.inst.recommendSprite != null &&
-			   System.DateTime.Now.Day != PlayerPrefs.GetInt("recommend_shown__day") && 
+			   (System.DateTime.Today - System.DateTime.MinValue).Days != PlayerPrefs.GetInt("recommend_shown__day") && 
 			   !Common.IsAppInstalled(serverConfigDO.rId) && 
 			   !PlayerPrefs.HasKey("recommend_clicked_" + serverConfigDO.rId);
 	}

@@ -28,7 +28,7 @@ public class ServerConfig : Singleton<ServerConfig> {
 		// The promo image is fetched at most on days other than the one stored under
 		// recommend_shown__day, and only after the config has loaded, because the file name comes
 		// from Config.rImage.
-		if (DateTime.Now.Day != PlayerPrefs.GetInt("recommend_shown__day")) {
+		if ((DateTime.Today - DateTime.MinValue).Days != PlayerPrefs.GetInt("recommend_shown__day")) {
 			OnConfigUpdated += () => {
 				StartCoroutine(LoadRecommendSprite());
 			};
@@ -55,12 +55,16 @@ public class ServerConfig : Singleton<ServerConfig> {
 			configString = PlayerPrefs.GetString(SERVER_CONFIG);
 		}
 
-		// The data is saved only if parsing does not throw. On a network error the saved copy is
-		// parsed again; with no saved copy the string is empty.
+		// The data is saved only if parsing does not throw. On a network error, or a body that does
+		// not parse, the saved copy is parsed again; with no saved copy the string is empty.
 		try {
 			Config = JsonReader.Deserialize<ServerConfigDO>(configString);
 			PlayerPrefs.SetString(SERVER_CONFIG, configString);
-		} catch (Exception) { }
+		} catch (Exception) {
+			if (PlayerPrefs.HasKey(SERVER_CONFIG)) {
+				Config = JsonReader.Deserialize<ServerConfigDO>(PlayerPrefs.GetString(SERVER_CONFIG));
+			}
+		}
 
 		// The defaults stand in when parsing yields null, so Config is never null for readers.
 		if (Config == null) {

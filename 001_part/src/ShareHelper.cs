@@ -107,6 +107,7 @@ public class ShareHelper
 				}
 				else
 				{
+					SPFacebook.OnPostingCompleteAction -= fbPostResult;
 					CallShareCallback(false);
 				}
 			});
@@ -124,6 +125,8 @@ public class ShareHelper
 		// Three one-shot handlers chain init, then auth, then post. The branches below unsubscribe
 		// whichever stages are skipped.
 		Action<TWResult> twitterInitResult = null;
+		Action<TWResult> twitterAuthResult = null;
+		Action<TWResult> twitterPostResult = null;
 		twitterInitResult = (result) =>
 		{
 			SPTwitter.Instance.OnTwitterInitedAction -= twitterInitResult;
@@ -132,6 +135,7 @@ public class ShareHelper
 			{
 				if (SPTwitter.Instance.IsAuthed)
 				{
+					SPTwitter.Instance.OnAuthCompleteAction -= twitterAuthResult;
 					PostTwitter();
 				}
 				else
@@ -141,12 +145,13 @@ public class ShareHelper
 			}
 			else
 			{
+				SPTwitter.Instance.OnAuthCompleteAction -= twitterAuthResult;
+				SPTwitter.Instance.OnPostingCompleteAction -= twitterPostResult;
 				CallShareCallback(false);
 			}
 		};
 		SPTwitter.Instance.OnTwitterInitedAction += twitterInitResult;
 
-		Action<TWResult> twitterAuthResult = null;
 		twitterAuthResult = (result) =>
 		{
 			SPTwitter.Instance.OnAuthCompleteAction -= twitterAuthResult;
@@ -157,12 +162,12 @@ public class ShareHelper
 			}
 			else
 			{
+				SPTwitter.Instance.OnPostingCompleteAction -= twitterPostResult;
 				CallShareCallback(false);
 			}
 		};
 		SPTwitter.Instance.OnAuthCompleteAction += twitterAuthResult;
 
-		Action<TWResult> twitterPostResult = null;
 		twitterPostResult = (result) =>
 		{
 			SPTwitter.Instance.OnPostingCompleteAction -= twitterPostResult;
@@ -300,11 +305,13 @@ public class ShareHelper
 
 	private static void ShareIN()
 	{
-		// This handler is never removed, so every later Instagram share adds another subscriber.
-		SPInstagram.OnPostingCompleteAction += (result) =>
+		Action<InstagramPostResult> instagramPostResult = null;
+		instagramPostResult = (result) =>
 		{
+			SPInstagram.OnPostingCompleteAction -= instagramPostResult;
 			CallShareCallback(result == InstagramPostResult.RESULT_OK);
 		};
+		SPInstagram.OnPostingCompleteAction += instagramPostResult;
 
 		SPInstagram.Instance.Share(shareTexture, shareText + " " + shareLink);
 	}

@@ -168,9 +168,11 @@ public class ShopView : Singleton<ShopView>, IView {
 
         offerImage.gameObject.SetActive(Singleton<OffersController>.inst.ShowOffer());
 
-        if (offerImage.gameObject.activeSelf)
+        // One animation at a time; Show starts it again when the shop was hidden.
+        StopCoroutine("AnimateOfferBtn");
+        if (offerImage.gameObject.activeSelf && gameObject.activeInHierarchy)
         {
-            StartCoroutine(AnimateOfferBtn());
+            StartCoroutine("AnimateOfferBtn");
         }
     }
 

@@ -321,7 +321,12 @@ public class SyncController : Singleton<SyncController> {
         while (!activeStateManager.IsInitialized()) {
             counter += 1;
             if (counter >= 10) {
-                break;
+                // Login state is unknown yet: skip this sync, but leave sync on for the next one.
+                if (resultCallback != null) {
+                    resultCallback(false);
+                }
+
+                yield break;
             }
             yield return new WaitForSeconds(1);
         }
@@ -394,6 +399,7 @@ public class SyncController : Singleton<SyncController> {
 
         syncDO.method = method;
         syncDO.token = activeStateManager.GetAccessToken();
+        int sentHintsDelta = PlayerPrefs.GetInt("hints_delta", 0);
 
         var www = SendRequest(syncDO);
 
@@ -401,6 +407,10 @@ public class SyncController : Singleton<SyncController> {
 
         if (string.IsNullOrEmpty(www.error)) {
             Debug.Log("HEXUS, Upload progress, response = " + www.text);
+            // The server now holds the hints sent, so the local change they carried is cleared.
+            if (syncDO.syncProgressDO.hints != HintsIgnoreValue) {
+                PlayerPrefs.SetInt("hints_delta", PlayerPrefs.GetInt("hints_delta", 0) - sentHintsDelta);
+            }
         } else {
             Debug.Log("HEXUS, Upload progress, response error = " + www.error);
             yield break;
@@ -557,8 +567,6 @@ public class SyncController : Singleton<SyncController> {
         Singleton<PacksMenuView>.inst.Refill();
         Singleton<LevelsMenuView>.inst.Refill();
         Singleton<ShopView>.inst.Refill();
-
-        PlayerPrefs.SetInt("hints_delta", 0);
     }
 
     private WWW SendRequest(SyncDO syncDO) {

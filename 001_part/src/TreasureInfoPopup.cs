@@ -23,9 +23,9 @@ public class TreasureInfoPopup : Singleton<TreasureInfoPopup>, IPopup
         var desc = Localization.GetText(treasure.descriptionId);
         if (Singleton<ApplicationController>.inst.IsJaLocale)
         {
-            // Each insert lengthens desc by one, so the first line has 19 characters and later
-            // lines have 18. For example, 40 characters become lines of 19, 18 and 3.
-            for (int i = JA_NEW_LINE; i < desc.Length; i += JA_NEW_LINE)
+            // Each insert lengthens desc by one, so the step skips the inserted break. For
+            // example, 40 characters become lines of 19, 19 and 2.
+            for (int i = JA_NEW_LINE; i < desc.Length; i += JA_NEW_LINE + 1)
             {
                 desc = desc.Insert(i, "\n");
             }

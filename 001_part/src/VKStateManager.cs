@@ -15,10 +15,11 @@ public class VKStateManager : Singleton<VKStateManager>
 
     public void Login(Action<bool> resultCallback)
     {
-        // If the plugin already has a logged-in user, return true without setting IsLoggedIn, so
-        // the property can stay false.
+        // If the plugin already has a logged-in user, there is nothing to wait for.
         if (VkApi.VkApiInstance.isUserLoggedIn)
         {
+            IsLoggedIn = true;
+
             if (resultCallback != null)
                 resultCallback(true);
 

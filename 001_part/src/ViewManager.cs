@@ -56,11 +56,11 @@ public class ViewManager : Singleton<ViewManager> {
         }
         else
         {
-            // Hides only the popup that is currently tracked; any other non-overlay request is
-            // ignored.
+            // A popup covered by a later one hides too; the tracking is cleared only for the
+            // tracked one.
+            popup.Hide();
             if (CurrentPopup != null && popup == CurrentPopup)
             {
-                popup.Hide();
                 CurrentPopup = null;
             }
         }

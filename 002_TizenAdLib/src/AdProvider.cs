@@ -13,7 +13,7 @@ namespace Tizen.AdLib
     {
         /// <summary>
         /// The single instance is created lazily in Instance and never replaced, so the callback
-        /// delegates and listener map it owns last for the whole process.
+        /// delegates it owns last for the whole process.
         /// </summary>
         private static AdProvider _instance;
 
@@ -299,10 +299,10 @@ namespace Tizen.AdLib
             Debug.Log("Entered in to deinitadlib");
             try
             {
-                // Listener registrations are dropped before the native library is torn down. The
-                // map is only ever created in the constructor.
+                // Listener registrations are dropped before the native library is torn down. An
+                // empty map takes their place, so a later init can register banners again.
                 banneradListeners.Clear();
-                banneradListeners = null;
+                banneradListeners = new Dictionary<IntPtr, BannerAdListener>();
                 // The native deinit result is returned as is. An exception from the clear or from
                 // the call becomes ADLIB_AD_INTERNAL_ERROR.
                 return Plugin_deinitadlib();

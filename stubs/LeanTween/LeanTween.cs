@@ -164,5 +164,7 @@ public static class LeanTween
 
     public static bool isTweening(GameObject gameObject) { return tweens.Any(t => t.target == gameObject); }
 
+    public static void cancel(GameObject gameObject) { tweens.RemoveAll(t => t.target == gameObject); }
+
     public static void cancelAll() { tweens.Clear(); }
 }
